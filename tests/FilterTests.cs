@@ -23,6 +23,7 @@ namespace PelbeTix.Tests
         public void SavedFilterNarrowsRowsIsListedAndRemovable()
         {
             GridHarness pager = new GridHarness(GridView.CustomPagerMode.BRAVALINPager);
+            pager.Select(0);
             pager.Click("gv_btnNextPage");
             pager.Click("gv_ibSearchItem");
             Assert.True(pager.Find<Panel>("pnlFilterWindow").Visible);
@@ -30,6 +31,8 @@ namespace PelbeTix.Tests
             SaveFilter(pager, "DEPARTMENT", "Equal_To", "sales", "And");
             Assert.Equal(new[] { "Name03", "Name06", "Name09", "Name12" }, pager.Names);
             Assert.Equal(0, pager.Grid.PageIndex);
+            // the selected row's index would name another row in the filtered table
+            Assert.Empty(pager.Grid.GetSelectedIndices());
             Assert.True(pager.Find<Panel>("pnlFilterWindow").Visible);
             Assert.Contains("Current filters Department Equal To sales And", pager.PagerText());
 

@@ -71,6 +71,9 @@ namespace PelbeTix.Classes
             FilterOperator = filterOperator;
         }
 
+        /// <summary>
+        /// Filter Properties
+        /// </summary>
         public string ColumnName { get; private set; }
         public string ColumnGivenName { get; private set; }
         public string FilterValue { get; private set; }

@@ -244,9 +244,19 @@ namespace PelbeTix.Controls
         #region Binding and Filtering
 
         /// <summary>
-        /// Re-bind the grid from its table, through its filters
+        /// Re-bind the grid from its table, through its filters; the selection is cleared, as the filters
+        /// or the table may have changed which row an index names
         /// </summary>
         public void RefreshGridView()
+        {
+            SelectedRows.Clear();
+            BindFilteredTable();
+        }
+
+        /// <summary>
+        /// Bind the grid to its table, through its filters
+        /// </summary>
+        private void BindFilteredTable()
         {
             base.DataSource = FilterDataTableAsStrings(CustomProperties.GridViewTable);
             DataBind();
@@ -378,7 +388,7 @@ namespace PelbeTix.Controls
                 }
                 // the selection is kept in SelectedRows, not in SelectedIndex
                 e.Cancel = true;
-                RefreshGridView();
+                BindFilteredTable();
             }
         }
 
@@ -423,7 +433,7 @@ namespace PelbeTix.Controls
         private void pagerTemplate_SetCurrentPageEvent(int newVal)
         {
             PageIndex = newVal;
-            RefreshGridView();
+            BindFilteredTable();
         }
 
         /// <summary>
@@ -434,7 +444,7 @@ namespace PelbeTix.Controls
         {
             PageSize = newVal;
             PageIndex = 0;
-            RefreshGridView();
+            BindFilteredTable();
         }
 
         private void pagerTemplate_CreateItem(object sender, ImageClickEventArgs e)

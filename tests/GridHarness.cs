@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using PelbeTix.Controls;
 using GridView = PelbeTix.Controls.GridView;
 
 namespace PelbeTix.Tests

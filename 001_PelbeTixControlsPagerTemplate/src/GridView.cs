@@ -57,6 +57,9 @@ namespace PelbeTix.Controls
 
         #region Settings
 
+        /// <summary>
+        /// Layout of the pager rows
+        /// </summary>
         public CustomPagerMode CustomPagerSettingsMode { get; set; } = CustomPagerMode.BRAVALINPager;
 
         /// <summary>
@@ -69,6 +72,9 @@ namespace PelbeTix.Controls
         /// </summary>
         public List<MyEnums.SecurityRoles> GridViewSecurity { get; } = new List<MyEnums.SecurityRoles>() { MyEnums.SecurityRoles.Admin };
 
+        /// <summary>
+        /// Title above the pager, and which icons and export buttons show
+        /// </summary>
         public bool ShowTableTitle { get; set; }
         public string TableTitle { get; set; } = "";
         public bool ShowAddButton { get; set; } = true;
@@ -90,6 +96,9 @@ namespace PelbeTix.Controls
         public bool ShowFilterWindow { get; set; }
         public bool ShowChartWindow { get; set; }
 
+        /// <summary>
+        /// Tool tips of the pager's buttons
+        /// </summary>
         public string ToolTipAddButton { get; set; } = "Add a new item";
         public string ToolTipEditButton { get; set; } = "Edit the selected item";
         public string ToolTipViewButton { get; set; } = "View the selected item";
@@ -114,6 +123,9 @@ namespace PelbeTix.Controls
         public string ToolTipFilterWindowDeleteFilterText { get; set; } = "Remove filter";
         public string ToolTipFilterWindowShowChartOptionText { get; set; } = "Show chart";
 
+        /// <summary>
+        /// Texts of the filter and chart windows
+        /// </summary>
         public string FilterWindowHeaderText { get; set; } = "Search";
         public string FilterWindowAddFilterText { get; set; } = "Add filter:";
         public string FilterWindowAddFilterDropDownFieldSelectText { get; set; } = "Select a field";

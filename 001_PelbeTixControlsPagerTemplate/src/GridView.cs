@@ -281,6 +281,7 @@ namespace PelbeTix.Controls
         /// <returns>filtered copy</returns>
         public DataTable FilterDataTableAsStrings(DataTable dataTable)
         {
+            List<Filter> filters = Filters;
             DataTable filteredTable = new DataTable(dataTable.TableName);
             foreach (DataColumn column in dataTable.Columns)
             {
@@ -291,11 +292,11 @@ namespace PelbeTix.Controls
                 DataRow newRow = filteredTable.NewRow();
                 newRow.ItemArray = row.ItemArray.Select(value => (object)Convert.ToString(value, CultureInfo.InvariantCulture)).ToArray();
                 bool passes = true;
-                for (int i = 0; i < Filters.Count; i++)
+                for (int i = 0; i < filters.Count; i++)
                 {
-                    bool filterPasses = FilterPasses(Filters[i], (string)newRow[Filters[i].ColumnName]);
+                    bool filterPasses = FilterPasses(filters[i], (string)newRow[filters[i].ColumnName]);
                     // each filter's operator joins it to the next filter, left to right
-                    passes = i == 0 ? filterPasses : Filters[i - 1].FilterOperator == Filter.Operator.And ? passes && filterPasses : passes || filterPasses;
+                    passes = i == 0 ? filterPasses : filters[i - 1].FilterOperator == Filter.Operator.And ? passes && filterPasses : passes || filterPasses;
                 }
                 if (passes)
                 {

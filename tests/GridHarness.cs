@@ -83,7 +83,11 @@ namespace PelbeTix.Tests
         /// <summary>Choose a list item as a posted form would, raising SelectedIndexChanged</summary>
         public void Choose(string id, string value, bool raise = true, bool bottom = false)
         {
-            DropDownList list = Find<DropDownList>(id, bottom);
+            Choose(Find<DropDownList>(id, bottom), value, raise);
+        }
+
+        public static void Choose(DropDownList list, string value, bool raise = true)
+        {
             list.SelectedValue = value;
             if (raise)
             {

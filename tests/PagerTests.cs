@@ -87,8 +87,7 @@ namespace PelbeTix.Tests
             Assert.Equal(0, pager.Grid.PageIndex);
 
             showRows = (DropDownList)pager.Grid.TopPagerRow.Cells[0].Controls[0].Controls[1];
-            showRows.SelectedValue = "12";
-            typeof(ListControl).GetMethod("OnSelectedIndexChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(showRows, new object[] { EventArgs.Empty });
+            GridHarness.Choose(showRows, "12");
             Assert.Equal(12, pager.Names.Length);
             Assert.Contains("Found 12 records. Page 1 of 1", pager.PagerText());
             Assert.False(pager.Find<TextBox>("tbCurrentPage").Enabled);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -133,7 +134,10 @@ namespace PelbeTix.Tests
             byte[] image = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
             page.Post(page.Name("ChartHFID"), Convert.ToBase64String(image), page.Name("SaveChartButton"), "Save Chart");
             Assert.Equal("image/png", page.Response.Content.Headers.ContentType.MediaType);
-            Assert.Matches("^ExportImage_\\d{14}\\.png$", page.Response.Content.Headers.ContentDisposition.FileName);
+            Match stamp = Regex.Match(page.Response.Content.Headers.ContentDisposition.FileName, "^ExportImage_(\\d{14})\\.png$");
+            Assert.True(stamp.Success, page.Response.Content.Headers.ContentDisposition.FileName);
+            // the stamp is the time of the save, on the 24-hour clock
+            Assert.InRange(DateTime.ParseExact(stamp.Groups[1].Value, "yyyyMMddHHmmss", CultureInfo.InvariantCulture), DateTime.Now.AddMinutes(-2), DateTime.Now);
             Assert.Equal(image, page.Body);
         }
     }

@@ -1370,9 +1370,7 @@ namespace PelbeTix.Controls.PagerTemplate
         /// <param name="p_sImageData">Image Data to Save</param>
         private void SaveImageData(string p_sImageData)
         {
-            // "hh" is the 12-hour clock, so two saves twelve hours apart in the same day get the
-            // same file name.
-            var timeFormatString = DateTime.Now.ToString("yyyyMMddhhmmss");
+            var timeFormatString = DateTime.Now.ToString("yyyyMMddHHmmss");
             var fileName = "ExportImage_" + timeFormatString + ".png";
             // Expects plain base64 data. Convert.FromBase64String throws FormatException on a
             // "data:" prefix or on any other non-base64 text.

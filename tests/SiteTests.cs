@@ -46,6 +46,22 @@ namespace PelbeTix.Tests
         }
 
         [Fact]
+        public void FilterThatMatchesNothingKeepsPagersAndFilterWindowSoItCanBeRemoved()
+        {
+            SiteForm page = new SiteForm(_host, "Behind.aspx");
+            page.Click("ibSearchItem");
+            page.Click("ibSaveFilter", page.Name("ddlFilterColumnList"), "DEPARTMENT", page.Name("ddlAddEvaluatorList"), "Equal_To", page.Name("tbFilterID"), "Nobody");
+            Assert.Equal(2, Regex.Matches(page.Text, "View 1 - 0 of 0").Count);
+            Assert.Contains("Current filters Department Equal To Nobody", page.Text);
+            Assert.DoesNotContain("Alice Brown", page.Text);
+
+            // the pager rows are made again on postback, so the filter's remove button raises its event
+            page.Click("ibDeleteFilter_0");
+            Assert.Contains("View 1 - 10 of 25", page.Text);
+            Assert.Contains("Alice Brown", page.Text);
+        }
+
+        [Fact]
         public void ExportSendsSelectedRowsInEachFormat()
         {
             SiteForm page = new SiteForm(_host, "Behind.aspx");

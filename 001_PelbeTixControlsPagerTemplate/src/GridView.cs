@@ -47,12 +47,19 @@ namespace PelbeTix.Controls
         public event ImageClickEventHandler DeleteItem;
 
         /// <summary>
-        /// Standard Constructor: pagers at the top and the bottom
+        /// Pager rows laid out when no row shows, which the base grid does not make
+        /// </summary>
+        private GridViewRow emptyTopPagerRow;
+        private GridViewRow emptyBottomPagerRow;
+
+        /// <summary>
+        /// Standard Constructor: pagers at the top and the bottom; with no rows the header keeps the table
         /// </summary>
         public GridView()
             : base()
         {
             PagerSettings.Position = PagerPosition.TopAndBottom;
+            ShowHeaderWhenEmpty = true;
         }
 
         #region Settings
@@ -406,19 +413,55 @@ namespace PelbeTix.Controls
         }
 
         /// <summary>
-        /// Create the rows; the pagers show also when there is one page
+        /// Pager rows, also those laid out when no row shows
+        /// </summary>
+        public override GridViewRow TopPagerRow
+        {
+            get { return emptyTopPagerRow ?? base.TopPagerRow; }
+        }
+
+        public override GridViewRow BottomPagerRow
+        {
+            get { return emptyBottomPagerRow ?? base.BottomPagerRow; }
+        }
+
+        /// <summary>
+        /// Create the rows; the pagers show also when there is one page, and around the header when
+        /// no row of the bound table passes the filters, so that the filters can be removed
         /// </summary>
         /// <param name="dataSource">rows to show</param>
         /// <param name="dataBinding">binding, rather than recreating from view state</param>
         /// <returns>count of rows</returns>
         protected override int CreateChildControls(IEnumerable dataSource, bool dataBinding)
         {
+            emptyTopPagerRow = emptyBottomPagerRow = null;
             int rowCount = base.CreateChildControls(dataSource, dataBinding);
+            if (CustomProperties.GridViewTable != null && dataSource != null && !dataSource.Cast<object>().Any())
+            {
+                PagedDataSource pagedDataSource = new PagedDataSource() { DataSource = dataSource, AllowPaging = AllowPaging, PageSize = PageSize };
+                emptyTopPagerRow = CreateEmptyPagerRow(pagedDataSource, 0);
+                emptyBottomPagerRow = CreateEmptyPagerRow(pagedDataSource, ((Table)Controls[0]).Rows.Count);
+            }
             foreach (GridViewRow pagerRow in new GridViewRow[] { TopPagerRow, BottomPagerRow }.Where(row => row != null))
             {
                 pagerRow.Visible = true;
             }
             return rowCount;
+        }
+
+        /// <summary>
+        /// Lay out a pager row in the grid's table, as the base grid does around its data rows
+        /// </summary>
+        /// <param name="pagedDataSource">paged rows, none</param>
+        /// <param name="index">position in the table</param>
+        /// <returns>pager row</returns>
+        private GridViewRow CreateEmptyPagerRow(PagedDataSource pagedDataSource, int index)
+        {
+            GridViewRow pagerRow = CreateRow(-1, -1, DataControlRowType.Pager, DataControlRowState.Normal);
+            InitializePager(pagerRow, CreateColumns(pagedDataSource, false).Count, pagedDataSource);
+            OnRowCreated(new GridViewRowEventArgs(pagerRow));
+            ((Table)Controls[0]).Rows.AddAt(index, pagerRow);
+            return pagerRow;
         }
 
         /// <summary>

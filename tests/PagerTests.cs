@@ -51,6 +51,12 @@ namespace PelbeTix.Tests
                 pager.Click("hdnChangePage");
                 Assert.Equal(1, pager.Grid.PageIndex);
             }
+
+            // a grid with its pager only at the bottom has no top pager row to read
+            pager = new GridHarness(GridView.CustomPagerMode.BRAVALINPager, setUp: grid => grid.PagerSettings.Position = PagerPosition.Bottom);
+            pager.Find<TextBox>("tbCurrentPage", true).Text = "2";
+            pager.Click("hdnChangePage", true);
+            Assert.Equal(1, pager.Grid.PageIndex);
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace PelbeTix.Tests
     /// <summary>
     /// The sample site, served by the README's start command (nginx and fastcgi-mono-server4) from a copy
     /// of the built site. The copy also holds Behind.aspx: the sample's Default.aspx whose pager rows are laid
-    /// out behind the licence check, as the tests begin (../shared/PROJECT.md, Licence).
+    /// out behind the licence check, as the tests begin (../shared/PROJECT.md, Licence); ?culture=… sets its culture.
     /// </summary>
     public sealed class SiteHost : IDisposable
     {
@@ -24,6 +24,10 @@ namespace PelbeTix.Tests
     protected override void OnInit(EventArgs e)
     {
         base.OnInit(e);
+        if (Request.QueryString[""culture""] != null)
+        {
+            Culture = Request.QueryString[""culture""];
+        }
         gvBRAVALINPagerName.RowCreated += new GridViewRowEventHandler(LayOutPager);
     }
 

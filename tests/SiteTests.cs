@@ -115,7 +115,8 @@ namespace PelbeTix.Tests
         [Fact]
         public void ChartWindowDrawsCountSumAndAverageReportsMissingChoicesAndSavesItsImage()
         {
-            SiteForm page = new SiteForm(_host, "Behind.aspx");
+            // a server culture whose decimal separator is a comma
+            SiteForm page = new SiteForm(_host, "Behind.aspx?culture=de-DE");
             page.Click("ibChartItem");
             Func<string, string, string, string> show = (label, group, operation) =>
             {
@@ -130,6 +131,8 @@ namespace PelbeTix.Tests
             Assert.Equal("[\"Finance\", \"Sales\", \"Support\"] Hull [2, 2, 3] Leeds [3, 4, 3] York [3, 3, 2]", show("DEPARTMENT", "CITY", "COUNT"));
             Assert.Equal("[\"Finance\", \"Sales\", \"Support\"] Hull [104000, 77500, 89000] Leeds [152500, 170500, 59500] York [157000, 115000, 59500]", show("DEPARTMENT", "CITY", "SUM"));
             Assert.Equal("[\"Finance\", \"Sales\", \"Support\"] Hull [52000, 38750, 29666.67] Leeds [50833.33, 42625, 19833.33] York [52333.33, 38333.33, 29750]", show("DEPARTMENT", "CITY", "AVERAGE"));
+            // an empty group value (Zoe Baker's salary) is a dataset of its own, the first
+            Assert.StartsWith("[\"Hull\", \"Leeds\", \"York\"]  [0, 1, 0] 27500 [0, 0, 1] ", show("CITY", "SALARY", "COUNT"));
 
             string saveChart = page.Html;
             foreach (string[] missing in new[]

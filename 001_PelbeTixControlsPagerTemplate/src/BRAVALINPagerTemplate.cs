@@ -12,6 +12,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.ComponentModel;
+using System.Globalization;
 
 using PelbeTix.Classes;
 using PelbeTix.Controls.Fields;
@@ -1218,7 +1219,7 @@ namespace PelbeTix.Controls.PagerTemplate
 
                 List<String> rgbaColors2 = new List<String>() { "rgba(75,192,192,1)", "rgba(26, 26, 255, 1)", "rgba(255, 26, 26, 1)", "rgba(255, 255, 26, 1)", "rgba(255, 102, 26, 1)", "rgba(255, 170, 0, 1)", "rgba(204, 204, 0, 1)", "rgba(115, 230, 0, 1)", "rgba(0, 204, 204, 1)", "rgba(179, 102, 255, 1)" };
 
-                string lastColorLabel = "";
+                string lastColorLabel = null;
                 StringBuilder sbValues = new StringBuilder();
 
                 // With one dataset, its header is written once before the loop. rollCount is set
@@ -1266,8 +1267,8 @@ namespace PelbeTix.Controls.PagerTemplate
 
 
                         // Closes the previous dataset before opening the next. On the first group
-                        // nothing is open yet, because lastColorLabel is still empty.
-                        if (lastColorLabel != "")
+                        // nothing is open yet, because lastColorLabel is still null.
+                        if (lastColorLabel != null)
                         {
                             if (sbValues.Length > 2)
                             {
@@ -1315,26 +1316,29 @@ namespace PelbeTix.Controls.PagerTemplate
                     }
                     else if (addChartOperationItemList.SelectedValue == Filter.Operation.SUM.ToString())
                     {
-                        // float.ToString() uses the current culture. Under a culture with a comma
-                        // decimal separator, "1,5" would be written into the script array and
-                        // split one value into two.
-                        sbValues.Append(x.sum.ToString() + ", ");
+                        // Written in the invariant culture, so a comma decimal separator never
+                        // splits one value into two in the script array.
+                        sbValues.Append(x.sum.ToString(CultureInfo.InvariantCulture) + ", ");
                     }
                     else if (addChartOperationItemList.SelectedValue == Filter.Operation.AVERAGE.ToString())
                     {
-                        sbValues.Append(x.avg.ToString() + ", ");
+                        sbValues.Append(x.avg.ToString(CultureInfo.InvariantCulture) + ", ");
                     }
                 }
 
-                // Closes the last open dataset and the outer array. If chartValues was empty in
-                // grouped mode, no "{" was ever written and the output has an unmatched "}".
-                if (sbValues.Length > 2)
+                // Closes the last open dataset, if any, and the outer array. If chartValues was
+                // empty in grouped mode, no "{" was ever written and the array stays empty: "[]".
+                if (sbChartData.Length > 1)
                 {
-                    sbValues.Remove(sbValues.Length - 2, 2);
+                    if (sbValues.Length > 2)
+                    {
+                        sbValues.Remove(sbValues.Length - 2, 2);
+                    }
+                    sbValues.Append("]");
+                    sbChartData.Append("data: " + sbValues.ToString() + ", ");
+                    sbChartData.Append("spanGaps: false }");
                 }
-                sbValues.Append("]");
-                sbChartData.Append("data: " + sbValues.ToString() + ", ");
-                sbChartData.Append("spanGaps: false }]");
+                sbChartData.Append("]");
 
                 #endregion
 
@@ -1800,17 +1804,17 @@ namespace PelbeTix.Controls.PagerTemplate
             // the nesting of the pager controls breaks this cast.
             GridView gvCurPanel = (GridView)hdBtn.Parent.Parent.Parent.Parent.Parent.Parent;
 
-            // The top pager is checked first, then the bottom one. Whichever box holds a page
-            // number different from the current page wins. ConvertInt is expected to give 0 or
-            // less for bad input, and that is skipped.
-            int idx = SystemTools.ConvertInt(((TextBox)gvCurPanel.TopPagerRow.FindControl("tbCurrentPage")).Text);
+            // The top pager is checked first, then the bottom one; a pager row the grid does not
+            // show counts as 0. Whichever box holds a page number different from the current page
+            // wins. ConvertInt is expected to give 0 or less for bad input, and that is skipped.
+            int idx = gvCurPanel.TopPagerRow == null ? 0 : SystemTools.ConvertInt(((TextBox)gvCurPanel.TopPagerRow.FindControl("tbCurrentPage")).Text);
             if (idx > 0)
                 if (idx - 1 != MyGridView.PageIndex)
                 {
                     SetPagingIndex(idx);
                     return;
                 }
-            idx = SystemTools.ConvertInt(((TextBox)gvCurPanel.BottomPagerRow.FindControl("tbCurrentPage")).Text);
+            idx = gvCurPanel.BottomPagerRow == null ? 0 : SystemTools.ConvertInt(((TextBox)gvCurPanel.BottomPagerRow.FindControl("tbCurrentPage")).Text);
             if (idx > 0)
                 if (idx - 1 != MyGridView.PageIndex)
                 {

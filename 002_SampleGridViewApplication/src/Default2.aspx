@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="Default2.aspx.cs" Inherits="SampleGridViewApplication.Default1" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="Default2.aspx.cs" Inherits="SampleGridViewApplication.Default2" %>
 
 <!DOCTYPE html>
 <html>

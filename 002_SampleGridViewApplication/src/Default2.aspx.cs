@@ -5,7 +5,7 @@ using System.Web.UI.WebControls;
 
 namespace SampleGridViewApplication
 {
-    public partial class Default1 : System.Web.UI.Page
+    public partial class Default2 : System.Web.UI.Page
     {
         /// <summary>
         /// Nothing runs on load, so this page's grid receives no data source.

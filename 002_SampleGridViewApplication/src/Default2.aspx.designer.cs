@@ -1,6 +1,6 @@
 namespace SampleGridViewApplication
 {
-    public partial class Default1
+    public partial class Default2
     {
         protected global::System.Web.UI.HtmlControls.HtmlForm form1;
 

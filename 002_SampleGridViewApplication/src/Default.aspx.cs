@@ -13,12 +13,12 @@ namespace SampleGridViewApplication
             // instead of rereading the file.
             if (!IsPostBack)
             {
-                gvBRAVALINPagerName.DataSource = GetXMLDataTable();
+                gvBRAVALINPagerName.DataSource = GetCSVDataTable();
                 gvBRAVALINPagerName.DataBind();
             }
         }
 
-        private System.Data.DataTable GetXMLDataTable()
+        private System.Data.DataTable GetCSVDataTable()
         {
             System.IO.StreamReader sr = new System.IO.StreamReader(Server.MapPath("~/TestData.csv"));
             System.Data.DataTable dt = null;

@@ -58,7 +58,7 @@ namespace SampleGridViewApplication
                             {
                                 // Short rows get empty strings for missing fields; extra fields beyond
                                 // the header count are dropped.
-                                dr[headers[x]] = (x >= values.Length || values[x] == null) ? string.Empty : values[x].ToString();
+                                dr[headers[x]] = (x >= values.Length || values[x] == null) ? string.Empty : values[x];
                             }
                             dt.Rows.Add(dr);
                         }

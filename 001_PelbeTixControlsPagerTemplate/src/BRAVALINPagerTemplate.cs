@@ -938,11 +938,11 @@ namespace PelbeTix.Controls.PagerTemplate
 
             tc = new TableCell();
             tc.CssClass = "BRAVALINAddChartSaveCell";
-            BRAVALINImageButton saveFilterButton = CreateImageButton("ShowChart", "ibShowChart", "Show.png", "Show_Over.png", MyGridView.ToolTipFilterWindowShowChartOptionText);
-            saveFilterButton.Click += new ImageClickEventHandler(showChartButton_Click);
-            saveFilterButton.Width = 100;
-            saveFilterButton.Style.Add("vertical-align", "middle");
-            tc.Controls.Add(saveFilterButton);
+            BRAVALINImageButton showChartButton = CreateImageButton("ShowChart", "ibShowChart", "Show.png", "Show_Over.png", MyGridView.ToolTipFilterWindowShowChartOptionText);
+            showChartButton.Click += new ImageClickEventHandler(showChartButton_Click);
+            showChartButton.Width = 100;
+            showChartButton.Style.Add("vertical-align", "middle");
+            tc.Controls.Add(showChartButton);
             tc.Style.Add("width", "100px");
             tr.Controls.Add(tc);
 

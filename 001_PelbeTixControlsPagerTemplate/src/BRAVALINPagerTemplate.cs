@@ -1217,7 +1217,7 @@ namespace PelbeTix.Controls.PagerTemplate
 
                 List<String> rgbaColors = new List<String>() { "rgba(75,192,192,0.4)", "rgba(26, 26, 255, 0.4)", "rgba(255, 26, 26, 0.4)", "rgba(255, 255, 26, 0.4)", "rgba(255, 102, 26, 0.4)", "rgba(255, 170, 0, 0.4)", "rgba(204, 204, 0, 0.4)", "rgba(115, 230, 0, 0.4)", "rgba(0, 204, 204, 0.4)", "rgba(179, 102, 255, 0.4)" };
 
-                List<String> rgbaColors2 = new List<String>() { "rgba(75,192,192,1)", "rgba(26, 26, 255, 1)", "rgba(255, 26, 26, 1)", "rgba(255, 255, 26, 1)", "rgba(255, 102, 26, 1)", "rgba(255, 170, 0, 1)", "rgba(204, 204, 0, 1)", "rgba(115, 230, 0, 1)", "rgba(0, 204, 204, 1)", "rgba(179, 102, 255, 1)" };
+                List<String> rgbaBorderColors = new List<String>() { "rgba(75,192,192,1)", "rgba(26, 26, 255, 1)", "rgba(255, 26, 26, 1)", "rgba(255, 255, 26, 1)", "rgba(255, 102, 26, 1)", "rgba(255, 170, 0, 1)", "rgba(204, 204, 0, 1)", "rgba(115, 230, 0, 1)", "rgba(0, 204, 204, 1)", "rgba(179, 102, 255, 1)" };
 
                 string lastColorLabel = null;
                 StringBuilder sbValues = new StringBuilder();
@@ -1239,7 +1239,7 @@ namespace PelbeTix.Controls.PagerTemplate
                     sbChartData.Append("pointHighlightStroke: '" + rgbaColors[rollCount - 1] + "', ");
                     sbChartData.Append("lineTension: 0.1, ");
                     sbChartData.Append("backgroundColor: '" + rgbaColors[rollCount - 1] + "', ");
-                    sbChartData.Append("borderColor: '" + rgbaColors2[rollCount - 1] + "', ");
+                    sbChartData.Append("borderColor: '" + rgbaBorderColors[rollCount - 1] + "', ");
                     sbChartData.Append("borderCapStyle: 'butt', ");
                     sbChartData.Append("borderDash: [], ");
                     sbChartData.Append("borderDashOffset: 0.0, ");
@@ -1292,7 +1292,7 @@ namespace PelbeTix.Controls.PagerTemplate
                         sbChartData.Append("pointHighlightStroke: '" + rgbaColors[rollCount - 1] + "', ");
                         sbChartData.Append("lineTension: 0.1, ");
                         sbChartData.Append("backgroundColor: '" + rgbaColors[rollCount - 1] + "', ");
-                        sbChartData.Append("borderColor: '" + rgbaColors2[rollCount - 1] + "', ");
+                        sbChartData.Append("borderColor: '" + rgbaBorderColors[rollCount - 1] + "', ");
                         sbChartData.Append("borderCapStyle: 'butt', ");
                         sbChartData.Append("borderDash: [], ");
                         sbChartData.Append("borderDashOffset: 0.0, ");

@@ -6,7 +6,6 @@ using System.Text;
 using System.Web;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
-using System.IO;
 using System.Drawing;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -1379,17 +1378,16 @@ namespace PelbeTix.Controls.PagerTemplate
             // Expects plain base64 data. Convert.FromBase64String throws FormatException on a
             // "data:" prefix or on any other non-base64 text.
             var imgBytes = Convert.FromBase64String(p_sImageData);
-            MemoryStream outputStream = new MemoryStream(imgBytes);
 
             MyGridView.Page.Response.AddHeader(
                               "content-disposition",
                               "attachment;filename=" + fileName);
 
             //Write the file to the Response
-            MyGridView.Page.Response.AddHeader("Content-Length", Convert.ToString(outputStream.ToArray().Length));
+            MyGridView.Page.Response.AddHeader("Content-Length", Convert.ToString(imgBytes.Length));
             MyGridView.Page.Response.AddHeader("Content-Type", "image/png");
             MyGridView.Page.Response.ContentType = "image/png";
-            MyGridView.Page.Response.BinaryWrite(outputStream.ToArray());
+            MyGridView.Page.Response.BinaryWrite(imgBytes);
             MyGridView.Page.Response.Flush();
             // Response.End stops the page at this point, so nothing after the image is rendered.
             // It does this by throwing ThreadAbortException.

@@ -199,9 +199,7 @@ namespace PelbeTix.Controls.PagerTemplate
             // BRAVALIN Navigation Table for CSS class "BRAVALINNavigationTable"
             if (MyGridView.GridViewSecurity.Contains(MyEnums.SecurityRoles.None) == false)
             {
-                Table tblNavIconTable;
-                tblNavIconTable = CreateNavigationIconTable();
-                tCell.Controls.Add(tblNavIconTable);
+                tCell.Controls.Add(CreateNavigationIconTable());
             }
             tRow.Controls.Add(tCell);
 
@@ -209,26 +207,20 @@ namespace PelbeTix.Controls.PagerTemplate
             tCell = new TableCell();
             tCell.Style.Add("width", "33%");
             tCell.Style.Add("white-space", "nowrap");
-            Table tblNavPaging;
-            tblNavPaging = CreateNavigationPagingTable();
-            tCell.Controls.Add(tblNavPaging);
+            tCell.Controls.Add(CreateNavigationPagingTable());
             tRow.Controls.Add(tCell);
 
             //status cell
             tCell = new TableCell();
             tCell.Style.Add("width", "33%");
-            Panel pnlNavStatus;
-            pnlNavStatus = CreateNavigationPagingStatusPanel();
-            tCell.Controls.Add(pnlNavStatus);
+            tCell.Controls.Add(CreateNavigationPagingStatusPanel());
             tRow.Controls.Add(tCell);
 
             tblBRAVALINMainTable.Controls.Add(tRow);
 
             pnlNavigation.Controls.Add(tblBRAVALINMainTable);
 
-            HtmlGenericControl divProcessChangePage;
-            divProcessChangePage = CreateHiddenChangePage();
-            pnlNavigation.Controls.Add(divProcessChangePage);
+            pnlNavigation.Controls.Add(CreateHiddenChangePage());
             //render the navigation panel inside the container
             container.Controls.Add(pnlNavigation);
         }

@@ -535,13 +535,11 @@ namespace PelbeTix.Controls.PagerTemplate
             //add new icon only if the user has the correct security access
             TableCell tCell = new TableCell();
             tCell.CssClass = "BRAVALINNavCell";
-            BRAVALINImageButton CSDRibNew;
             if (MyGridView.GridViewSecurity.Contains(MyEnums.SecurityRoles.Admin) || MyGridView.GridViewSecurity.Contains(MyEnums.SecurityRoles.Add))
             {
                 if (MyGridView.ShowAddButton)
                 {
-                    CSDRibNew = CreateNavigationImageButton("New", "ibNewItem", "New.png", "New_Over.png", MyGridView.ToolTipAddButton, "BRAVALINNavAction");
-                    tCell.Controls.Add(CSDRibNew);
+                    tCell.Controls.Add(CreateNavigationImageButton("New", "ibNewItem", "New.png", "New_Over.png", MyGridView.ToolTipAddButton, "BRAVALINNavAction"));
                     tRow.Controls.Add(tCell);
                 }
             }
@@ -554,9 +552,7 @@ namespace PelbeTix.Controls.PagerTemplate
                     {
                         tCell = new TableCell();
                         tCell.CssClass = "BRAVALINNavCell";
-                        BRAVALINImageButton CSDRibEdit;
-                        CSDRibEdit = CreateNavigationImageButton("Edit", "ibEditItem", "Edit.png", "Edit_Over.png", MyGridView.ToolTipEditButton, "BRAVALINNavAction");
-                        tCell.Controls.Add(CSDRibEdit);
+                        tCell.Controls.Add(CreateNavigationImageButton("Edit", "ibEditItem", "Edit.png", "Edit_Over.png", MyGridView.ToolTipEditButton, "BRAVALINNavAction"));
                         tRow.Controls.Add(tCell);
                     }
                 }
@@ -570,9 +566,7 @@ namespace PelbeTix.Controls.PagerTemplate
                     {
                         tCell = new TableCell();
                         tCell.CssClass = "BRAVALINNavCell";
-                        BRAVALINImageButton CSDRibView;
-                        CSDRibView = CreateNavigationImageButton("View", "ibViewItem", "View.png", "View_Over.png", MyGridView.ToolTipViewButton, "BRAVALINNavAction");
-                        tCell.Controls.Add(CSDRibView);
+                        tCell.Controls.Add(CreateNavigationImageButton("View", "ibViewItem", "View.png", "View_Over.png", MyGridView.ToolTipViewButton, "BRAVALINNavAction"));
                         tRow.Controls.Add(tCell);
                     }
                 }
@@ -587,10 +581,7 @@ namespace PelbeTix.Controls.PagerTemplate
                         tCell = new TableCell();
                         tCell.CssClass = "BRAVALINNavCell";
 
-                        BRAVALINImageButton CSDRibDelete;
-                        CSDRibDelete = CreateNavigationImageButton("Delete", "ibDeleteItem", "Trash.png", "Trash_Over.png", MyGridView.ToolTipDeleteButton, "BRAVALINNavAction");
-
-                        tCell.Controls.Add(CSDRibDelete);
+                        tCell.Controls.Add(CreateNavigationImageButton("Delete", "ibDeleteItem", "Trash.png", "Trash_Over.png", MyGridView.ToolTipDeleteButton, "BRAVALINNavAction"));
                         tRow.Controls.Add(tCell);
                     }
                 }
@@ -602,8 +593,7 @@ namespace PelbeTix.Controls.PagerTemplate
                 {
                     tCell = new TableCell();
                     tCell.CssClass = "BRAVALINNavCell";
-                    BRAVALINImageButton CSDRibSearch = CreateNavigationImageButton("Search", "ibSearchItem", "Search.png", "Search_Over.png", MyGridView.ToolTipSearchButton, "BRAVALINNavAction");
-                    tCell.Controls.Add(CSDRibSearch);
+                    tCell.Controls.Add(CreateNavigationImageButton("Search", "ibSearchItem", "Search.png", "Search_Over.png", MyGridView.ToolTipSearchButton, "BRAVALINNavAction"));
                     tCell.Controls.Add(CreateFilterControl());
                     tRow.Controls.Add(tCell);
                 }
@@ -615,8 +605,7 @@ namespace PelbeTix.Controls.PagerTemplate
                 {
                     tCell = new TableCell();
                     tCell.CssClass = "BRAVALINNavCell";
-                    BRAVALINImageButton CSDRibChart = CreateNavigationImageButton("Chart", "ibChartItem", "Chart.png", "Chart_Over.png", MyGridView.ToolTipChartButton, "BRAVALINNavAction");
-                    tCell.Controls.Add(CSDRibChart);
+                    tCell.Controls.Add(CreateNavigationImageButton("Chart", "ibChartItem", "Chart.png", "Chart_Over.png", MyGridView.ToolTipChartButton, "BRAVALINNavAction"));
                     tCell.Controls.Add(CreateChartControl());
                     tRow.Controls.Add(tCell);
                 }
@@ -624,8 +613,7 @@ namespace PelbeTix.Controls.PagerTemplate
             //refresh icon - always pressent regardless of security access.
             tCell = new TableCell();
             tCell.CssClass = "BRAVALINNavCell";
-            BRAVALINImageButton CSDRibRefresh = CreateNavigationImageButton("Refresh", "ibRefreshItem", "Refresh.png", "Refresh_Over.png", MyGridView.ToolTipRefreshButton, "BRAVALINNavAction");
-            tCell.Controls.Add(CSDRibRefresh);
+            tCell.Controls.Add(CreateNavigationImageButton("Refresh", "ibRefreshItem", "Refresh.png", "Refresh_Over.png", MyGridView.ToolTipRefreshButton, "BRAVALINNavAction"));
             tRow.Controls.Add(tCell);
 
             //add export icon only if the user has the correct security access
@@ -638,12 +626,8 @@ namespace PelbeTix.Controls.PagerTemplate
 
                         tCell = new TableCell();
                         tCell.CssClass = "BRAVALINNavCell";
-                        BRAVALINImageButton CSDRibExport;
-                        CSDRibExport = CreateNavigationImageButton("Export", "ibExportItem", "ExportOptions.png", "ExportOptions_Over.png", MyGridView.ToolTipExtractButton, "BRAVALINNavAction");
-
-                        tCell.Controls.Add(CSDRibExport);
-                        Panel pnlTmpExport = CreateNavigationExportPanel();
-                        tCell.Controls.Add(pnlTmpExport);
+                        tCell.Controls.Add(CreateNavigationImageButton("Export", "ibExportItem", "ExportOptions.png", "ExportOptions_Over.png", MyGridView.ToolTipExtractButton, "BRAVALINNavAction"));
+                        tCell.Controls.Add(CreateNavigationExportPanel());
                         tRow.Controls.Add(tCell);
                     }
                 }

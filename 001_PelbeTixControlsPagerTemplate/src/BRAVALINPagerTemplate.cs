@@ -857,7 +857,7 @@ namespace PelbeTix.Controls.PagerTemplate
             addChartOperationItemList.ID = ddlChartOperationListID;
             addChartOperationItemList.Items.Add(new ListItem(MyGridView.ChartWindowAddChartLabelsDropDownFieldSelectText, ""));
 
-            foreach (Filter.Operation operation in Enum.GetValues(typeof(Filter.Operation)).Cast<Filter.Operation>())
+            foreach (Filter.Operation operation in Enum.GetValues(typeof(Filter.Operation)))
             {
                 addChartOperationItemList.Items.Add(new ListItem(operation.ToString().Replace("_", " "), operation.ToString()));
             }
@@ -901,7 +901,7 @@ namespace PelbeTix.Controls.PagerTemplate
             addChartTypeList = new DropDownList();
             addChartTypeList.ID = ddlChartTypeListID;
 
-            foreach (Filter.ChartType chartType in Enum.GetValues(typeof(Filter.ChartType)).Cast<Filter.ChartType>())
+            foreach (Filter.ChartType chartType in Enum.GetValues(typeof(Filter.ChartType)))
             {
                 addChartTypeList.Items.Add(new ListItem(chartType.ToString().Replace("_", " "), chartType.ToString()));
             }
@@ -1176,7 +1176,7 @@ namespace PelbeTix.Controls.PagerTemplate
                                         // and 1,000 rows give about 300,000 row checks.
                                         Column1 = g.groupField,
                                         Column2 = l.label,
-                                        count = SystemTools.ConvertInt(chartDT.AsEnumerable().Where(tmpDat => tmpDat.Field<String>(addChartLabelItemList.SelectedValue) == l.label && tmpDat.Field<String>(addChartGroupByList.SelectedValue) == g.groupField).Select(tmpDat => SystemTools.ConvertInt(tmpDat == null ? 0 : 1)).DefaultIfEmpty(0).Sum()),
+                                        count = chartDT.AsEnumerable().Where(tmpDat => tmpDat.Field<String>(addChartLabelItemList.SelectedValue) == l.label && tmpDat.Field<String>(addChartGroupByList.SelectedValue) == g.groupField).Select(tmpDat => tmpDat == null ? 0 : 1).DefaultIfEmpty(0).Sum(),
                                         sum = SystemTools.ConvertFloat(chartDT.AsEnumerable().Where(tmpDat => tmpDat.Field<String>(addChartLabelItemList.SelectedValue) == l.label && tmpDat.Field<String>(addChartGroupByList.SelectedValue) == g.groupField).Select(tmpDat => SystemTools.ConvertFloat(tmpDat.Field<String>(addChartFieldValueList.SelectedValue))).DefaultIfEmpty(0f).Sum()),
                                         avg = SystemTools.ConvertFloat(chartDT.AsEnumerable().Where(tmpDat => tmpDat.Field<String>(addChartLabelItemList.SelectedValue) == l.label && tmpDat.Field<String>(addChartGroupByList.SelectedValue) == g.groupField).Select(tmpDat => SystemTools.ConvertFloat(tmpDat.Field<String>(addChartFieldValueList.SelectedValue))).DefaultIfEmpty(0f).Average())
                                     };
@@ -1449,7 +1449,7 @@ namespace PelbeTix.Controls.PagerTemplate
             addEvaluatorList = new DropDownList();
             addEvaluatorList.ID = ddlAddEvaluatorListID;
             //add enum values to filter evaluator list
-            foreach (Filter.Evaluator evaluator in Enum.GetValues(typeof(Filter.Evaluator)).Cast<Filter.Evaluator>())
+            foreach (Filter.Evaluator evaluator in Enum.GetValues(typeof(Filter.Evaluator)))
             {
                 addEvaluatorList.Items.Add(new ListItem(evaluator.ToString().Replace("_", " "), evaluator.ToString()));
             }
@@ -1470,7 +1470,7 @@ namespace PelbeTix.Controls.PagerTemplate
             addOperatorList = new DropDownList();
             addOperatorList.ID = ddlAddOperatorListID;
             //add enum values to filter operator list
-            foreach (Filter.Operator oper in Enum.GetValues(typeof(Filter.Operator)).Cast<Filter.Operator>())
+            foreach (Filter.Operator oper in Enum.GetValues(typeof(Filter.Operator)))
             {
                 addOperatorList.Items.Add(new ListItem(oper.ToString().Replace("_", " "), oper.ToString()));
             }
